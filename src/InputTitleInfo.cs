@@ -33,7 +33,7 @@ namespace MGOPN {
 						// 0x14 is emitted as a prefix byte, so each of these characters takes two
 						// bytes.
 						list.Add(0x14);
-						list.Add((byte)(ind+0x30));
+						list.Add((byte)(ind+0x31));
 					}else if((ind="大中小".IndexOf(str[i]))>=0){
 						list.Add(0x14);
 						list.Add((byte)(ind+0x4D));
@@ -79,8 +79,9 @@ namespace MGOPN {
 			}
 			MainForm.infoByte=list;
 			MainForm.infoString=str;
-			// Disposing the form closes the dialog; the results must already be stored above.
-			Dispose();
+			// Closing the form ends the dialog (disposing it here leaves the owner disabled under
+			// Mono); the results must already be stored above.
+			Close();
 		}
 		# endregion
 

@@ -70,7 +70,7 @@ namespace MGOPN
         private void buttonSelectDiskImage_Click(object sender, EventArgs e)
         {
             OpenFileDialog dialog = new OpenFileDialog();
-            dialog.InitialDirectory = Path.GetDirectoryName(diskImageFile);
+            dialog.InitialDirectory = (diskImageFile == "") ? "" : Path.GetDirectoryName(diskImageFile);
             dialog.FileName = Path.GetFileName(diskImageFile);
             dialog.Filter = "D88ファイル(*.d88)|*.d88|すべてのファイル(*.*)|*.*";
             dialog.FilterIndex = 1;
@@ -112,6 +112,7 @@ namespace MGOPN
             TextBox textBoxLog = this.textBoxLog;
             textBoxLog.Text += "[ファイル]\r\n " + fileNameS98 + "\r\n\r\n";
             this.textBoxLog.Text = this.textBoxLog.Text + "[ヘッダ情報]\r\n";
+            bool converted = true;
             if (((this.byteData[0] == 0x53) && (this.byteData[1] == 0x39)) && (this.byteData[2] == 0x38))
             {
                 this.ConvertS98(fileNameS98);
@@ -123,8 +124,9 @@ namespace MGOPN
             else
             {
                 this.textBoxLog.Text = this.textBoxLog.Text + "*******************************\r\n非対応の形式です.\r\n*******************************\r\n";
+                converted = false;
             }
-            if (this.checkBoxDivide.Checked)
+            if (converted && this.checkBoxDivide.Checked)
             {
                 string path = Path.GetDirectoryName(fileNameS98) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(fileNameS98) + "_" + String.Format("{0:d2}", this.fileCnt) + ".bin";
                 FileInfo fileInfo = new FileInfo(path);
@@ -145,7 +147,7 @@ namespace MGOPN
                     }
                 }
             }
-            if (this.checkBoxAddImage.Checked)
+            if (converted && this.checkBoxAddImage.Checked)
             {
                 int num;
                 string str2;
@@ -161,7 +163,7 @@ namespace MGOPN
                 Directory.SetCurrentDirectory(diskImageDir);
                 // A batch file of d88tool commands is built next to the image and run once per
                 // input file; it calls d88tool.exe from the original working directory.
-                string str5 = diskImageFile.Replace("d88", "bat");
+                string str5 = Path.ChangeExtension(diskImageFile, "bat");
                 StreamWriter writer = new StreamWriter(str5, false, Encoding.GetEncoding("shift_jis"));
                 if (this.fileCnt != -1)
                 {
@@ -235,12 +237,12 @@ namespace MGOPN
                 writer.WriteLine("@\"" + path + "\\d88tool.exe\" \"" + diskImageFile + "\" flist.txt -asc");
                 writer.Close();
                 Process process = new Process();
-                process.StartInfo.FileName = str5;
+                process.StartInfo.FileName = "cmd.exe";
                 process.StartInfo.UseShellExecute = false;
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.RedirectStandardInput = false;
                 process.StartInfo.CreateNoWindow = true;
-                process.StartInfo.Arguments = "";
+                process.StartInfo.Arguments = "/c \"" + str5 + "\"";
                 process.Start();
                 // Standard output is read fully before WaitForExit so a full pipe buffer cannot
                 // block the child process.
@@ -686,6 +688,7 @@ namespace MGOPN
                             }
                             else if (flag || (buffer[num11] != num12))
                             {
+                                flag = false;
                                 list.Add(num11);
                                 list.Add(num12);
                             }
@@ -761,9 +764,9 @@ namespace MGOPN
                         }
                         ushort num20 = (ushort) (num12 + (num19 * 0x100));
                         // Samples are accumulated and one frame is emitted per 42. For example,
-                        // 735 samples flush the held writes, count as one frame, and emit 16 extra
-                        // 0xFF bytes, leaving 21 samples carried over. Writes stay buffered until
-                        // at least one frame has passed.
+                        // 735 samples flush the held writes and emit 17 0xFF bytes, one per frame,
+                        // leaving 21 samples carried over. Writes stay buffered until at least one
+                        // frame has passed.
                         num8 += num20;
                         if (num8 < num9)
                         {
@@ -774,7 +777,6 @@ namespace MGOPN
                             this.WriteFile(num15, fileNameS98);
                         }
                         list.Clear();
-                        num8 -= num9;
                         while (num8 >= num9)
                         {
                             this.WriteFile(0xff, fileNameS98);

@@ -79,8 +79,8 @@ namespace MGOPN
       //情報欄に表示メッセージ格納
       MainForm.infoString = GenerationMessage;
 
-      //閉じる
-      this.Dispose();
+      //閉じる（Disposeでは、Monoで親ウインドウが無効のまま残る）
+      this.Close();
 
     }
 
@@ -151,14 +151,13 @@ namespace MGOPN
 
       //ディスクフォーマットの実行
       Process p = new Process();
-      // The batch file is started directly without the shell; this works because its extension
-      // makes Windows run it through cmd.
-      p.StartInfo.FileName = batFileName;
+      // A batch file is run through cmd, as Windows itself does for a .bat.
+      p.StartInfo.FileName = "cmd.exe";
       p.StartInfo.UseShellExecute = false;
       p.StartInfo.RedirectStandardOutput = true;
       p.StartInfo.RedirectStandardInput = false;
       p.StartInfo.CreateNoWindow = true;
-      p.StartInfo.Arguments = ""; //DOS窓の引数なし
+      p.StartInfo.Arguments = "/c \"" + batFileName + "\"";
       p.Start();
       //標準出力
       resultString = resultString + " " + p.StandardOutput.ReadToEnd();

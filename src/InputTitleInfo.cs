@@ -79,9 +79,8 @@ namespace MGOPN {
 			}
 			MainForm.infoByte=list;
 			MainForm.infoString=str;
-			// Closing the form ends the dialog (disposing it here leaves the owner disabled under
-			// Mono); the results must already be stored above.
-			Close();
+			// Disposing the form closes the dialog; the results must already be stored above.
+			Dispose();
 		}
 		# endregion
 

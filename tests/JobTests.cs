@@ -46,12 +46,14 @@ namespace MGOPN.Tests
       string saved = Settings.Default.DefaultDiskImage;
       string image = Path.Combine(Ui.Scratch(), "new disk.d88");
       MainForm form = new MainForm();
+      form.Show();
       bool created = false;
       using (Ui.AnswerFileDialog(image))
       using (Ui.Answer(f => !created && f is NewDiskImage && (created = Click(f, "buttonCreateImage"))))
       {
         Ui.Handle(form, "buttonNewDiskImage_Click", EventArgs.Empty);
       }
+      Assert.True(form.Enabled);
       Assert.Equal(348848, new FileInfo(image).Length);
       Assert.Equal(image, Ui.Find<TextBox>(form, "textBoxDiskImage").Text);
       Assert.Equal(image, Settings.Default.DefaultDiskImage);
@@ -62,6 +64,7 @@ namespace MGOPN.Tests
       Assert.False(File.Exists(Path.ChangeExtension(image, "bat")));
       Settings.Default.DefaultDiskImage = saved;
       Settings.Default.Save();
+      form.Close();
     }
 
     static bool Click(Form f, string button)

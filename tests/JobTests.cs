@@ -90,7 +90,7 @@ namespace MGOPN.Tests
       Assert.Equal(new byte[] { 0, 0, 3, 0, 0x40, 0x01, 0x41, 0x02 }, Ui.ReadDiskFile(image, "tune00.mgo").Take(8));
       Assert.Equal(new byte[] { 0, 0, 3, 0, 0xFF, 0x40, 0x03, 0xFD }, Ui.ReadDiskFile(image, "tune01.mgo").Take(8));
       Assert.Null(Ui.ReadDiskFile(image, "tune02.mgo"));
-      Assert.NotNull(Ui.ReadDiskFile(image, "mgopn.bin"));
+      Assert.All(new[] { "mgopn.bin", "mgopnD.bin", "menu" }, name => Assert.NotNull(Ui.ReadDiskFile(image, name)));
       Assert.StartsWith("mgo list", Encoding.ASCII.GetString(Ui.ReadDiskFile(image, "flist.txt")));
       Assert.Contains("\xB1\xB2\rtune01\r10\r\x1A", Encoding.GetEncoding(28591).GetString(Ui.ReadDiskFile(image, "flist.txt")));
       Assert.Empty(Directory.GetFiles(dir, "tune_*"));

@@ -19,7 +19,7 @@ namespace MGOPN.Tests
         0x00, 0xA4, 0x22, 0x00, 0xA0, 0x33,                     // fused into one command
         0x00, 0x30, 0x11, 0x00, 0x30, 0x11,                     // the repeat is dropped
         0xFF, 0xFE, 0xD8, 0x04, 0xFD);                          // sync, wait 600, end
-      MainForm form = Ui.Main();
+      MainForm form = Ui.MainWindow();
       Ui.Find<TextBox>(form, "textBoxPSGVol").Text = "150";
       using (Ui.AnswerTitles("A"))
       {
@@ -52,7 +52,7 @@ namespace MGOPN.Tests
       };
       string vgm = Path.Combine(dir, "tune.vgm");
       File.WriteAllBytes(vgm, head.Concat(data).ToArray());
-      MainForm form = Ui.Main();
+      MainForm form = Ui.MainWindow();
       using (Ui.AnswerTitles("A"))
       {
         Ui.Drop(form, vgm);
@@ -67,7 +67,7 @@ namespace MGOPN.Tests
     {
       string dir = Ui.Scratch();
       string s98 = Ui.S98(dir, "tune.s98", 0x00, 0x40, 0x00, 0x00, 0x41, 0x00, 0xFF, 0x00, 0x40, 0x01, 0xFD);
-      MainForm form = Ui.Main(divideSize: "4", sizeCap: "6");
+      MainForm form = Ui.MainWindow(divideSize: "4", sizeCap: "6");
       using (Ui.AnswerTitles("A"))
       {
         Ui.Drop(form, s98);
@@ -96,7 +96,7 @@ namespace MGOPN.Tests
       string text = Path.Combine(dir, "notes.txt");
       File.WriteAllText(text, "not music");
       string s98 = Ui.S98(dir, "tune.s98", 0xFF, 0xFD);
-      MainForm form = Ui.Main();
+      MainForm form = Ui.MainWindow();
       using (Ui.AnswerTitles("A"))
       {
         Ui.Drop(form, text, s98);

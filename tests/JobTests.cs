@@ -49,7 +49,14 @@ namespace MGOPN.Tests
       form.Show();
       bool created = false;
       using (Ui.AnswerFileDialog(image))
-      using (Ui.Answer(f => !created && f is NewDiskImage && (created = Click(f, "buttonCreateImage"))))
+      using (Ui.Answer(f =>
+      {
+        if (!created && f is NewDiskImage)
+        {
+          created = true;
+          Ui.Find<Button>(f, "buttonCreateImage").PerformClick();
+        }
+      }))
       {
         Ui.Handle(form, "buttonNewDiskImage_Click", EventArgs.Empty);
       }
@@ -67,12 +74,6 @@ namespace MGOPN.Tests
       form.Close();
     }
 
-    static bool Click(Form f, string button)
-    {
-      Ui.Find<Button>(f, button).PerformClick();
-      return true;
-    }
-
     [Fact]
     public void DropWritesThePartsAndTheTitleRecordIntoTheImage()
     {
@@ -81,7 +82,7 @@ namespace MGOPN.Tests
       NewDiskImage.FormatDiskImage(image, true, false, false);
       Assert.Equal(174768, new FileInfo(image).Length);
       string s98 = Ui.S98(dir, "tune.s98", 0x00, 0x40, 0x01, 0x00, 0x41, 0x02, 0xFF, 0x00, 0x40, 0x03, 0xFD);
-      MainForm form = Ui.Main(image, divideSize: "4");
+      MainForm form = Ui.MainWindow(image, divideSize: "4");
       using (Ui.AnswerTitles("アイ"))
       {
         Ui.Drop(form, s98);
@@ -103,13 +104,12 @@ namespace MGOPN.Tests
     {
       string dir = Ui.Scratch();
       string s98 = Ui.S98(dir, "tune.s98", 0xFD);
-      MainForm form = Ui.Main(Path.Combine(dir, "missing.d88"));
+      MainForm form = Ui.MainWindow(Path.Combine(dir, "missing.d88"));
       bool warned = false;
       using (Ui.Answer(f =>
       {
         warned |= f.GetType().Name == "MessageBoxForm";
         f.Close();
-        return true;
       }))
       {
         Ui.Drop(form, s98);

@@ -31,8 +31,8 @@ namespace MGOPN.Tests
       return dir;
     }
 
-    /// <summary>Keeps answering every open form that act handles until disposed.</summary>
-    public static IDisposable Answer(Func<Form, bool> act)
+    /// <summary>Hands every open form to act, ten times a second, until disposed.</summary>
+    public static IDisposable Answer(Action<Form> act)
     {
       Timer timer = new Timer { Interval = 100 };
       timer.Tick += (s, e) =>
@@ -51,13 +51,11 @@ namespace MGOPN.Tests
     {
       return Answer(f =>
       {
-        if (!(f is InputTitleInfo))
+        if (f is InputTitleInfo)
         {
-          return false;
+          Find<TextBox>(f, "textBoxTitleInfo").Text = title;
+          Find<Button>(f, "buttonDecide").PerformClick();
         }
-        Find<TextBox>(f, "textBoxTitleInfo").Text = title;
-        Find<Button>(f, "buttonDecide").PerformClick();
-        return true;
       });
     }
 
@@ -66,13 +64,11 @@ namespace MGOPN.Tests
     {
       return Answer(f =>
       {
-        if (!f.GetType().FullName.Contains("DialogForm"))
+        if (f.GetType().FullName.Contains("DialogForm"))
         {
-          return false;
+          All(f).OfType<ComboBox>().ElementAt(1).Text = path;
+          All(f).OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
         }
-        All(f).OfType<ComboBox>().ElementAt(1).Text = path;
-        All(f).OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
-        return true;
       });
     }
 
@@ -106,7 +102,7 @@ namespace MGOPN.Tests
     }
 
     /// <summary>A main window with the given options; the image box is ticked only when an image is named.</summary>
-    public static MainForm Main(string image = "", bool divide = true, string divideSize = "8192", string sizeCap = "245760")
+    public static MainForm MainWindow(string image = "", bool divide = true, string divideSize = "8192", string sizeCap = "245760")
     {
       MainForm form = new MainForm();
       Find<TextBox>(form, "textBoxDiskImage").Text = image;

@@ -65,7 +65,8 @@ namespace MGOPN.Tests
       Assert.Equal(image, Ui.Find<TextBox>(form, "textBoxDiskImage").Text);
       Assert.Equal(image, Settings.Default.DefaultDiskImage);
       Assert.Equal(new byte[] { 0x00, 0xE0 }, Ui.ReadDiskFile(image, "mgopn.bin").Take(2));
-      Assert.Equal(File.ReadAllBytes("mgopnD.bin"), Ui.ReadDiskFile(image, "mgopnD.bin").Skip(4).Take(File.ReadAllBytes("mgopnD.bin").Length));
+      byte[] player = File.ReadAllBytes("mgopnD.bin");
+      Assert.Equal(player, Ui.ReadDiskFile(image, "mgopnD.bin").Skip(4).Take(player.Length));
       Assert.Equal(0x1A, Ui.ReadDiskFile(image, "menu")[File.ReadAllBytes("menu").Length]);
       Assert.Equal(File.ReadAllBytes("flist.txt").Concat(new byte[] { 0x1A }), Ui.ReadDiskFile(image, "flist.txt").Take(11));
       Assert.False(File.Exists(Path.ChangeExtension(image, "bat")));

@@ -156,13 +156,14 @@ namespace MGOPN
                 // exception, and two inputs that share a prefix collide, which the existence check
                 // below reports.
                 string str3 = Path.GetFileName(fileNameS98).Replace(".", "").Replace(" ", "").Substring(0, 4);
-                string path = Directory.GetCurrentDirectory();
+                string path = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+                string currentPath = Directory.GetCurrentDirectory();
                 // The working directory is switched to the image folder, so the relative .mgo
                 // copies and flist.txt land there. The directory is restored after the batch has
                 // run.
                 Directory.SetCurrentDirectory(diskImageDir);
                 // A batch file of d88tool commands is built next to the image and run once per
-                // input file; it calls d88tool.exe from the original working directory.
+                // input file; it calls d88tool.exe from the program's own folder.
                 string str5 = Path.ChangeExtension(diskImageFile, "bat");
                 StreamWriter writer = new StreamWriter(str5, false, Encoding.GetEncoding("shift_jis"));
                 if (this.fileCnt != -1)
@@ -248,8 +249,9 @@ namespace MGOPN
                 // block the child process.
                 this.textBoxLog.Text = this.textBoxLog.Text + process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
+                process.Dispose();
                 File.Delete(str5);
-                Directory.SetCurrentDirectory(path);
+                Directory.SetCurrentDirectory(currentPath);
                 if (this.checkBoxDeleteDivBinary.Checked)
                 {
                     if (this.fileCnt != -1)
@@ -471,8 +473,8 @@ namespace MGOPN
                     // never splits a frame: the whole group is flushed only when it still fits.
                     // Otherwise the end marker 0xFD replaces the current byte, which also ends the
                     // parse loop. The total counts earlier split files plus this one plus the held
-                    // bytes plus one byte for the marker.
-                    if (!this.checkBoxLimitSize.Checked || ((((this.fileAllSize + this.fs.Length) + list.Count) + 1L) < int.Parse(this.textBoxSize.Text)))
+                    // bytes plus one byte for the marker. A size that does not parse sets no cap.
+                    if (!this.checkBoxLimitSize.Checked || !int.TryParse(this.textBoxSize.Text, out int sizeCap) || ((((this.fileAllSize + this.fs.Length) + list.Count) + 1L) < sizeCap))
                     {
                         foreach (byte num15 in list)  // now flush the cached OPN commands to the file
                         {
@@ -651,7 +653,7 @@ namespace MGOPN
                 {
                     byte num11 = this.ToBYTE(ref i);
                     num12 = this.ToBYTE(ref i);
-                    if ((num11 < 0x21) || (num11 > 0x27))
+                    if ((num11 < 0x21) || (num11 > 0x26))
                     {
                         if (this.checkBoxPSGVol.Checked && (((num11 >= 8) && (num11 <= 10)) && (num12 < 0x10)))
                         {
@@ -720,17 +722,16 @@ namespace MGOPN
                 {
                     this.ToDWORD(ref i);
                     this.ToDWORD(ref i);
-                    // Only the low 24 bits of the size are read here; this is the data-block
-                    // length that gets skipped.
+                    // The 24-bit size is read and not skipped: the command carries no data of its
+                    // own, which comes from an earlier data block.
                     uint num18 = ((this.ToBYTE(ref i) + (this.ToBYTE(ref i) * 0x100u)) + (this.ToBYTE(ref i) * 0x10000u));
-                    i += (int) num18;
                     continue;
                 }
                 if (((num10 >= 0x61) && (num10 <= 0x63)) || ((num10 >= 0x70) && (num10 <= 0x7f)) || (num10 == 0x66))
                 {
                     // When the size cap is reached the 0xFD marker is written, which ends the loop
                     // just as the end command 0x66 does.
-                    if (this.checkBoxLimitSize.Checked && (((this.fileAllSize + this.fs.Length) + list.Count) + 1L) >= int.Parse(this.textBoxSize.Text))
+                    if (this.checkBoxLimitSize.Checked && int.TryParse(this.textBoxSize.Text, out int sizeCap) && (((this.fileAllSize + this.fs.Length) + list.Count) + 1L) >= sizeCap)
                     {
                         num10 = 0xfd;
                         this.WriteFile(num10, fileNameS98);

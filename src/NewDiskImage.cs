@@ -96,8 +96,11 @@ namespace MGOPN
 
       string diskName = imageName;
 
+      //このプログラムのフォルダ（d88tool.exeと同梱ファイルの場所）
+      string dirPath = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+
       //現在のディレクトリ
-      string dirPath = Directory.GetCurrentDirectory();
+      string currentPath = Directory.GetCurrentDirectory();
 
       //バッチ・ファイル（BAT）のファイル名
       string batFileName = Path.ChangeExtension(imageName, "bat");
@@ -105,8 +108,7 @@ namespace MGOPN
       //バッチ・ファイル（BAT）作成
       StreamWriter sw = new StreamWriter(batFileName, false, System.Text.Encoding.GetEncoding("shift_jis"));
 
-      // The tool path is captured before the working directory changes, so it stays absolute and
-      // points at the executable's folder even after the move below.
+      // The tool path is the executable's folder, absolute, so it holds after the move below.
       sw.Write("@\"" + dirPath + "\\d88tool.exe\" ");
 
       //D88ファイルの存在するディレクトリに移動する
@@ -162,12 +164,13 @@ namespace MGOPN
       //標準出力
       resultString = resultString + " " + p.StandardOutput.ReadToEnd();
       p.WaitForExit();
+      p.Dispose();
 
       //後始末
       File.Delete(batFileName);
 
-      //モジュールを読み込んだディレクトリに戻す
-      Directory.SetCurrentDirectory(dirPath);
+      //元のディレクトリに戻す
+      Directory.SetCurrentDirectory(currentPath);
 
       // The result starts with a space, so with no tool output it is a single space rather than
       // empty.

@@ -65,10 +65,10 @@ namespace MGOPN.Tests
       Assert.Equal(image, Ui.Find<TextBox>(form, "textBoxDiskImage").Text);
       Assert.Equal(image, Settings.Default.DefaultDiskImage);
       Assert.Equal(new byte[] { 0x00, 0xE0 }, Ui.ReadDiskFile(image, "mgopn.bin").Take(2));
-      byte[] player = File.ReadAllBytes("mgopnD.bin");
+      byte[] player = File.ReadAllBytes(Path.Combine(Ui.ProgramDir, "mgopnD.bin"));
       Assert.Equal(player, Ui.ReadDiskFile(image, "mgopnD.bin").Skip(4).Take(player.Length));
-      Assert.Equal(0x1A, Ui.ReadDiskFile(image, "menu")[File.ReadAllBytes("menu").Length]);
-      Assert.Equal(File.ReadAllBytes("flist.txt").Concat(new byte[] { 0x1A }), Ui.ReadDiskFile(image, "flist.txt").Take(11));
+      Assert.Equal(0x1A, Ui.ReadDiskFile(image, "menu")[File.ReadAllBytes(Path.Combine(Ui.ProgramDir, "menu")).Length]);
+      Assert.Equal(File.ReadAllBytes(Path.Combine(Ui.ProgramDir, "flist.txt")).Concat(new byte[] { 0x1A }), Ui.ReadDiskFile(image, "flist.txt").Take(11));
       Assert.False(File.Exists(Path.ChangeExtension(image, "bat")));
       Settings.Default.DefaultDiskImage = saved;
       Settings.Default.Save();
@@ -79,7 +79,7 @@ namespace MGOPN.Tests
     public void DropWritesThePartsAndTheTitleRecordIntoTheImage()
     {
       string dir = Ui.Scratch();
-      string image = Path.Combine(dir, "songs.d88");
+      string image = Path.Combine(dir, "songs.D88");
       NewDiskImage.FormatDiskImage(image, true, false, false);
       Assert.Equal(174768, new FileInfo(image).Length);
       string s98 = Ui.S98(dir, "tune.s98", 0x00, 0x40, 0x01, 0x00, 0x41, 0x02, 0xFF, 0x00, 0x40, 0x03, 0xFD);

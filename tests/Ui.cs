@@ -22,12 +22,12 @@ namespace MGOPN.Tests
       Environment.SetEnvironmentVariable("PATH", ProgramDir + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
     }
 
-    /// <summary>A fresh scratch folder, with the working directory set to the program's folder as a user starts it.</summary>
+    /// <summary>A fresh scratch folder, also the working directory: the program finds its tools in its own folder from any start folder.</summary>
     public static string Scratch()
     {
-      Directory.SetCurrentDirectory(ProgramDir);
       string dir = Path.Combine(Path.GetTempPath(), "mgopn-test-" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(dir);
+      Directory.SetCurrentDirectory(dir);
       return dir;
     }
 

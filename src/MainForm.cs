@@ -1097,7 +1097,6 @@ namespace MGOPN
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                string str;
                 if (this.checkBoxAddImage.Checked)
                 {
                     if (!File.Exists(this.textBoxDiskImage.Text))
@@ -1131,25 +1130,22 @@ namespace MGOPN
                     if (this.radioButtonFormatImage.Checked)
                     {
                         FileInfo info = new FileInfo(diskImageFile);
-                        bool init2d = false;
-                        // Images smaller than 348848 bytes are reformatted as 2D rather than 2DD.
+                        bool switch1D = false;
+                        // Images smaller than 348848 bytes are reformatted as 1D rather than 1DD,
+                        // with the player and the selector.
                         if (info.Length < 348848L)
                         {
-                            init2d = true;
+                            switch1D = true;
                         }
-                        str = diskImageFile;
-                        bool init2dd = init2d;
-                        bool unformatted = true;
-                        bool assemble = true;
-                        NewDiskImage.FormatDiskImage(str, init2dd, unformatted, assemble);
+                        NewDiskImage.FormatDiskImage(diskImageFile, switch1D, true, true);
                     }
                 }
                 this.textBoxLog.Text = "";
-                foreach (string str2 in (string[]) e.Data.GetData(DataFormats.FileDrop))
+                foreach (string fileName in (string[]) e.Data.GetData(DataFormats.FileDrop))
                 {
-                    if (this.ReadS98(str2))
+                    if (this.ReadS98(fileName))
                     {
-                        this.ConvertAll(str2);
+                        this.ConvertAll(fileName);
                     }
                 }
                 if (this.checkBoxDeleteTmpFolder.Checked && Directory.Exists(diskImageDir))

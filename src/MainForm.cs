@@ -109,8 +109,7 @@ namespace MGOPN
         {
             titleByte = new List<byte>();
             this.textBoxLog.Text = this.textBoxLog.Text + "-------------------------------------------------------------\r\n";
-            TextBox textBoxLog = this.textBoxLog;
-            textBoxLog.Text += "[ファイル]\r\n " + fileNameS98 + "\r\n\r\n";
+            this.textBoxLog.Text += "[ファイル]\r\n " + fileNameS98 + "\r\n\r\n";
             this.textBoxLog.Text = this.textBoxLog.Text + "[ヘッダ情報]\r\n";
             bool converted = true;
             if (((this.byteData[0] == 0x53) && (this.byteData[1] == 0x39)) && (this.byteData[2] == 0x38))
@@ -135,8 +134,7 @@ namespace MGOPN
                 // part. ConvertS98 has already done this check, so for S98 files it can run twice.
                 if (fileInfo.Length == 0L)
                 {
-                    TextBox box2 = this.textBoxLog;
-                    box2.Text = box2.Text + " 0バイトのファイル [" + Path.GetFileName(path) + "] は削除します.\r\n";
+                    this.textBoxLog.Text += " 0バイトのファイル [" + Path.GetFileName(path) + "] は削除します.\r\n";
                     this.fileCnt--;
                     try
                     {
@@ -183,8 +181,7 @@ namespace MGOPN
                                 break;
                             }
                             File.Copy(str2, str4, true);
-                            TextBox box3 = this.textBoxLog;
-                            box3.Text = box3.Text + " " + Path.GetFileName(str2) + " を " + str4 + " にリネームしました.\r\n";
+                            this.textBoxLog.Text += " " + Path.GetFileName(str2) + " を " + str4 + " にリネームしました.\r\n";
                             writer.WriteLine("@\"" + path + "\\d88tool.exe\" \"" + diskImageFile + "\" \"" + str4 + "\" -bin 0x0000");
                         }
                         num++;
@@ -205,8 +202,7 @@ namespace MGOPN
                         else
                         {
                             File.Copy(str2, str6, true);
-                            TextBox box4 = this.textBoxLog;
-                            box4.Text = box4.Text + " " + Path.GetFileName(str2) + " を " + str6 + " にリネームしました.\r\n";
+                            this.textBoxLog.Text += " " + Path.GetFileName(str2) + " を " + str6 + " にリネームしました.\r\n";
                             writer.WriteLine("@\"" + path + "\\d88tool.exe\" \"" + diskImageFile + "\" \"" + str6 + "\" -bin 0x0000");
                         }
                     }
@@ -295,9 +291,7 @@ namespace MGOPN
 
         private void ConvertS98(string fileNameS98)
         {
-            TextBox textBoxLog = this.textBoxLog;
-            String Str = textBoxLog.Text;
-            textBoxLog.Text = String.Concat(Str, " Format : S98 V", (char)this.byteData[3], "\r\n");
+            this.textBoxLog.Text += " Format : S98 V" + (char)this.byteData[3] + "\r\n";
             int i = 4;
             uint num3 = this.ToDWORD(ref i);
             uint num4 = this.ToDWORD(ref i);
@@ -309,8 +303,7 @@ namespace MGOPN
             {
                 num4 = 1000;
             }
-            TextBox box2 = this.textBoxLog;
-            box2.Text = box2.Text + " Sync   : " + num3 + "/" + num4 + " sec.\r\n";
+            this.textBoxLog.Text += " Sync   : " + num3 + "/" + num4 + " sec.\r\n";
             // The sync period in milliseconds, rounded down. For example 10/1000 s gives 10 ms,
             // and a zero numerator or denominator in the header falls back to 10 and 1000.
             syncTime = (num3 * 1000) / num4;
@@ -364,8 +357,7 @@ namespace MGOPN
             {
                 str2 = "なし";
             }
-            TextBox box3 = this.textBoxLog;
-            box3.Text = box3.Text + str2 + "\r\n\r\n";
+            this.textBoxLog.Text += str2 + "\r\n\r\n";
             infoByte = new List<byte>();
             infoString = Path.GetFileName(fileNameS98);
             // The dialog returns the chosen title through the static fields infoString and
@@ -374,8 +366,7 @@ namespace MGOPN
             new InputTitleInfo(str2).ShowDialog();
             str2 = infoString;
             titleByte = infoByte;
-            TextBox box4 = this.textBoxLog;
-            box4.Text = box4.Text + "[表示タイトル]\r\n " + infoString + "\r\n\r\n";
+            this.textBoxLog.Text += "[表示タイトル]\r\n " + infoString + "\r\n\r\n";
             i = (int) num6;
             this.textBoxLog.Text += "[コンバート開始]\r\n";
             this.fileCnt = 0;
@@ -526,8 +517,7 @@ namespace MGOPN
                 FileInfo fileInfo = new FileInfo(path);
                 if (fileInfo.Length == 0L)
                 {
-                    TextBox box6 = this.textBoxLog;
-                    box6.Text = box6.Text + " 0バイトのファイル [" + Path.GetFileName(path) + "] は削除します.\r\n";
+                    this.textBoxLog.Text += " 0バイトのファイル [" + Path.GetFileName(path) + "] は削除します.\r\n";
                     this.fileCnt--;
                     try
                     {
@@ -547,8 +537,7 @@ namespace MGOPN
             uint num3 = this.ToDWORD(ref i);
             // The version field is BCD. For example 0x0171 becomes 171, which is shown as 1.71.
             uint num4 = (((num3 & 15) + (((num3 & 240) >> 4) * 10)) + (((num3 & 0xf00) >> 8) * 100)) + (((num3 & 0xf000) >> 12) * 0x3e8);
-            TextBox textBoxLog = this.textBoxLog;
-            textBoxLog.Text = textBoxLog.Text + " Format : Vgm " + (((float) (num4 / 100.0f)).ToString()) + "\r\n";
+            this.textBoxLog.Text += " Format : Vgm " + (num4 / 100.0f).ToString() + "\r\n";
             this.ToDWORD(ref i);
             this.ToDWORD(ref i);
             this.ToDWORD(ref i);
@@ -601,22 +590,19 @@ namespace MGOPN
             // num9 = 42 samples below.
             uint num6 = 1;
             uint num7 = 0x3e8;
-            TextBox box2 = this.textBoxLog;
-            box2.Text = box2.Text + " Sync   : " + num6 + "/" + num7 + " sec.\r\n";
+            this.textBoxLog.Text += " Sync   : " + num6 + "/" + num7 + " sec.\r\n";
             syncTime = (num6 * 1000) / num7;
             this.textBoxLog.Text += " Title  : ";
             string initialValue = "";
             titleByte.Clear();
             initialValue = "なし";
-            TextBox box3 = this.textBoxLog;
-            box3.Text = box3.Text + initialValue + "\r\n\r\n";
+            this.textBoxLog.Text += initialValue + "\r\n\r\n";
             infoByte = new List<byte>();
             infoString = Path.GetFileName(fileNameS98);
             new InputTitleInfo(initialValue).ShowDialog();
             initialValue = infoString;
             titleByte = infoByte;
-            TextBox box4 = this.textBoxLog;
-            box4.Text = box4.Text + "[表示タイトル]\r\n " + infoString + "\r\n\r\n";
+            this.textBoxLog.Text += "[表示タイトル]\r\n " + infoString + "\r\n\r\n";
             i = (int) num5;
             this.textBoxLog.Text += "[コンバート開始]\r\n";
             this.fileCnt = 0;

@@ -293,34 +293,34 @@ namespace MGOPN
         {
             this.textBoxLog.Text += " Format : S98 V" + (char)this.byteData[3] + "\r\n";
             int i = 4;
-            uint num3 = this.ToDWORD(ref i);
-            uint num4 = this.ToDWORD(ref i);
-            if (num3 == 0)
+            uint syncNumerator = this.ToDWORD(ref i);
+            uint syncDenominator = this.ToDWORD(ref i);
+            if (syncNumerator == 0)
             {
-                num3 = 10;
+                syncNumerator = 10;
             }
-            if (num4 == 0)
+            if (syncDenominator == 0)
             {
-                num4 = 1000;
+                syncDenominator = 1000;
             }
-            this.textBoxLog.Text += " Sync   : " + num3 + "/" + num4 + " sec.\r\n";
+            this.textBoxLog.Text += " Sync   : " + syncNumerator + "/" + syncDenominator + " sec.\r\n";
             // The sync period in milliseconds, rounded down. For example 10/1000 s gives 10 ms,
             // and a zero numerator or denominator in the header falls back to 10 and 1000.
-            syncTime = (num3 * 1000) / num4;
+            syncTime = (syncNumerator * 1000) / syncDenominator;
             this.ToDWORD(ref i);
-            uint num5 = this.ToDWORD(ref i);
-            uint num6 = this.ToDWORD(ref i);
+            uint titleOffset = this.ToDWORD(ref i);
+            uint dataOffset = this.ToDWORD(ref i);
             this.ToDWORD(ref i);
-            uint num7 = this.ToDWORD(ref i);
+            uint deviceCount = this.ToDWORD(ref i);
             DeviceInfo info = new DeviceInfo();
             info.deviceType = 0;
             info.clock = 0x79e000;
-            if (num7 > 0)
+            if (deviceCount > 0)
             {
                 // When the header lists several devices, only the last entry is kept. The
                 // deviceType indexes deviceName directly, so a value of 12 or more would fall
                 // outside the table.
-                for (long j = 0L; j < num7; j += 1L)
+                for (long j = 0; j < deviceCount; j++)
                 {
                     info.deviceType = this.ToDWORD(ref i);
                     info.clock = this.ToDWORD(ref i);
@@ -330,11 +330,11 @@ namespace MGOPN
             }
             this.textBoxLog.Text = this.textBoxLog.Text + " Device : " + this.deviceName[(int) info.deviceType] + "\r\n";
             this.textBoxLog.Text += " Title  : ";
-            string str2 = "";
+            string title = "";
             titleByte.Clear();
-            if (num5 != 0)
+            if (titleOffset != 0)
             {
-                i = (int) num5;
+                i = (int) titleOffset;
                 byte num;
                 // The title is read up to the first control byte (below 0x20) or the end of the
                 // data. Bytes of 0x80 and above become single chars, so multibyte titles come out
@@ -344,30 +344,29 @@ namespace MGOPN
                     num = this.ToBYTE(ref i);
                     if (num >= 0x20)
                     {
-                        str2 = str2 + Convert.ToChar(num);
+                        title = title + Convert.ToChar(num);
                     }
                 }
                 while ((num >= 0x20) && (i < this.byteData.Length));
-                if (str2 == "")
+                if (title == "")
                 {
-                    str2 = "なし";
+                    title = "なし";
                 }
             }
             else
             {
-                str2 = "なし";
+                title = "なし";
             }
-            this.textBoxLog.Text += str2 + "\r\n\r\n";
+            this.textBoxLog.Text += title + "\r\n\r\n";
             infoByte = new List<byte>();
             infoString = Path.GetFileName(fileNameS98);
             // The dialog returns the chosen title through the static fields infoString and
             // infoByte. It is started with the file name, and titleByte takes the bytes that are
             // later written to flist.txt.
-            new InputTitleInfo(str2).ShowDialog();
-            str2 = infoString;
+            new InputTitleInfo(title).ShowDialog();
             titleByte = infoByte;
             this.textBoxLog.Text += "[表示タイトル]\r\n " + infoString + "\r\n\r\n";
-            i = (int) num6;
+            i = (int) dataOffset;
             this.textBoxLog.Text += "[コンバート開始]\r\n";
             this.fileCnt = 0;
             this.fileAllSize = 0;
@@ -376,7 +375,7 @@ namespace MGOPN
                 this.fileCnt = -1;
             }
             this.CreateFileDivided(fileNameS98, this.fileCnt);
-            bool flag = true;
+            bool firstWrite = true;
             // The shadow of the last value written to each register, used to drop repeated writes.
             byte[] buffer = new byte[0x100];
             for (int k = 0; k < 0x100; k++)
@@ -390,13 +389,13 @@ namespace MGOPN
                 dat = this.ToBYTE(ref i);
                 if (dat < 0xfd)
                 {
-                    byte num9 = this.ToBYTE(ref i);
-                    byte num10 = this.ToBYTE(ref i);
+                    byte register = this.ToBYTE(ref i);
+                    byte value = this.ToBYTE(ref i);
                     // Registers 0x21..0x26 are never forwarded to the output, but they still
                     // update the shadow buffer below.
-                    if ((num9 <= 0x20) || (num9 >= 0x27))
+                    if ((register <= 0x20) || (register >= 0x27))
                     {
-                        if (this.checkBoxPSGVol.Checked && (((num9 >= 8) && (num9 <= 10)) && (num10 < 0x10)))
+                        if (this.checkBoxPSGVol.Checked && (((register >= 8) && (register <= 10)) && (value < 0x10)))
                         {
                             int num11;
                             if (int.TryParse(this.textBoxPSGVol.Text, out num11))
@@ -405,16 +404,16 @@ namespace MGOPN
                                 // are scaled. For example, level 15 at 90% becomes 13 (integer
                                 // division), and results above 15 are clamped. Values with bit 4
                                 // set, which select envelope mode, are left unchanged.
-                                num10 = (byte)((num10 * num11) / 100);
-                                if (num10 > 0x0f)   // out of range
+                                value = (byte)((value * num11) / 100);
+                                if (value > 0x0f)   // out of range
                                 {
-                                    num10 = 0x0f;
+                                    value = 0x0f;
                                 }
                             }
                         }
                         if (this.checkBoxOptimize.Checked)
                         {
-                            if ((num9 >= 0xa4) && (num9 <= 0xa6))
+                            if ((register >= 0xa4) && (register <= 0xa6))
                             {
                                 byte num12 = this.ToBYTE(ref i);
                                 byte num13 = this.ToBYTE(ref i);
@@ -425,10 +424,10 @@ namespace MGOPN
                                 // bit 0x40 set, followed by the two values. The lower register's
                                 // value is recorded in the shadow buffer so later duplicates are
                                 // dropped.
-                                if ((num12 == 0) && (num13 == (num9 - 4)))
+                                if ((num12 == 0) && (num13 == (register - 4)))
                                 {
-                                    list.Add((byte)(num9 | 0x40));
-                                    list.Add(num10);
+                                    list.Add((byte)(register | 0x40));
+                                    list.Add(value);
                                     list.Add(num14);
                                     buffer[num13] = num14;
                                 }
@@ -437,26 +436,26 @@ namespace MGOPN
                                     // No fusion was possible, so the three bytes that were read
                                     // ahead are given back and parsed again as the next command.
                                     i -= 3;
-                                    list.Add(num9);
-                                    list.Add(num10);
+                                    list.Add(register);
+                                    list.Add(value);
                                 }
                             }
-                            else if (flag || (buffer[num9] != num10))
+                            else if (firstWrite || (buffer[register] != value))
                             {
-                                flag = false;
-                                list.Add(num9);
-                                list.Add(num10);
+                                firstWrite = false;
+                                list.Add(register);
+                                list.Add(value);
                             }
                         }
                         else
                         {
-                            list.Add(num9);
-                            list.Add(num10);
+                            list.Add(register);
+                            list.Add(value);
                         }
                     }
                     // The shadow buffer is updated even for skipped or unchanged writes, so it
                     // always tracks the last value seen for each register.
-                    buffer[num9] = num10;
+                    buffer[register] = value;
                 }
                 else
                 {
@@ -534,10 +533,10 @@ namespace MGOPN
         {
             int i = 4;
             this.ToDWORD(ref i);
-            uint num3 = this.ToDWORD(ref i);
+            uint versionBcd = this.ToDWORD(ref i);
             // The version field is BCD. For example 0x0171 becomes 171, which is shown as 1.71.
-            uint num4 = (((num3 & 15) + (((num3 & 240) >> 4) * 10)) + (((num3 & 0xf00) >> 8) * 100)) + (((num3 & 0xf000) >> 12) * 0x3e8);
-            this.textBoxLog.Text += " Format : Vgm " + (num4 / 100.0f).ToString() + "\r\n";
+            uint version = (((versionBcd & 15) + (((versionBcd & 240) >> 4) * 10)) + (((versionBcd & 0xf00) >> 8) * 100)) + (((versionBcd & 0xf000) >> 12) * 0x3e8);
+            this.textBoxLog.Text += " Format : Vgm " + (version / 100.0f).ToString() + "\r\n";
             this.ToDWORD(ref i);
             this.ToDWORD(ref i);
             this.ToDWORD(ref i);
@@ -551,8 +550,8 @@ namespace MGOPN
             // Header field at 0x34 is the data offset, relative to its own position. After
             // reading, i is 0x38, so subtracting 4 yields the absolute offset. The 33 skipped
             // dwords after it are not used.
-            uint num5 = this.ToDWORD(ref i) + (uint) i;
-            num5 -= 4;
+            uint dataOffset = this.ToDWORD(ref i) + (uint) i;
+            dataOffset -= 4;
             this.ToDWORD(ref i);
             this.ToDWORD(ref i);
             this.ToDWORD(ref i);
@@ -587,11 +586,11 @@ namespace MGOPN
             this.ToDWORD(ref i);
             this.ToDWORD(ref i);
             // The output tick is fixed at 1 ms for VGM, but waits are regrouped into frames of
-            // num9 = 42 samples below.
-            uint num6 = 1;
-            uint num7 = 0x3e8;
-            this.textBoxLog.Text += " Sync   : " + num6 + "/" + num7 + " sec.\r\n";
-            syncTime = (num6 * 1000) / num7;
+            // samplesPerFrame = 42 samples below.
+            uint syncNumerator = 1;
+            uint syncDenominator = 0x3e8;
+            this.textBoxLog.Text += " Sync   : " + syncNumerator + "/" + syncDenominator + " sec.\r\n";
+            syncTime = (syncNumerator * 1000) / syncDenominator;
             this.textBoxLog.Text += " Title  : ";
             string initialValue = "";
             titleByte.Clear();
@@ -603,7 +602,7 @@ namespace MGOPN
             initialValue = infoString;
             titleByte = infoByte;
             this.textBoxLog.Text += "[表示タイトル]\r\n " + infoString + "\r\n\r\n";
-            i = (int) num5;
+            i = (int) dataOffset;
             this.textBoxLog.Text += "[コンバート開始]\r\n";
             this.fileCnt = 0;
             this.fileAllSize = 0;
@@ -612,9 +611,9 @@ namespace MGOPN
                 this.fileCnt = -1;
             }
             this.CreateFileDivided(fileNameS98, this.fileCnt);
-            bool flag = true;
-            int num8 = 0;
-            int num9 = 0x2a;
+            bool firstWrite = true;
+            int samples = 0;
+            int samplesPerFrame = 0x2a;
             byte[] buffer = new byte[0x100];
             for (int j = 0; j < 0x100; j++)
             {
@@ -624,7 +623,6 @@ namespace MGOPN
             byte num10;
             do
             {
-                byte num12;
                 num10 = this.ToBYTE(ref i);
                 // 0x4F and 0x50 (the Game Gear stereo and PSG writes) carry one operand each and
                 // are ignored.
@@ -637,57 +635,57 @@ namespace MGOPN
                 // whichever chip or port it actually targets.
                 if ((num10 >= 0x51) && (num10 <= 0x5f))
                 {
-                    byte num11 = this.ToBYTE(ref i);
-                    num12 = this.ToBYTE(ref i);
-                    if ((num11 < 0x21) || (num11 > 0x26))
+                    byte register = this.ToBYTE(ref i);
+                    byte value = this.ToBYTE(ref i);
+                    if ((register < 0x21) || (register > 0x26))
                     {
-                        if (this.checkBoxPSGVol.Checked && (((num11 >= 8) && (num11 <= 10)) && (num12 < 0x10)))
+                        if (this.checkBoxPSGVol.Checked && (((register >= 8) && (register <= 10)) && (value < 0x10)))
                         {
                             int num13;
                             if (int.TryParse(this.textBoxPSGVol.Text, out num13))
                             {
-                                num12 = (byte) ((num12 * num13) / 100);
-                                if (num12 > 0x0f)
+                                value = (byte) ((value * num13) / 100);
+                                if (value > 0x0f)
                                 {
-                                    num12 = 15;
+                                    value = 15;
                                 }
                             }
                         }
                         if (this.checkBoxOptimize.Checked)
                         {
-                            if ((num11 >= 0xa4) && (num11 <= 0xa6))
+                            if ((register >= 0xa4) && (register <= 0xa6))
                             {
                                 byte num14 = this.ToBYTE(ref i);
                                 byte num15 = this.ToBYTE(ref i);
                                 byte num16 = this.ToBYTE(ref i);
-                                if ((num14 == 0) && (num15 == (num11 - 4)))
+                                if ((num14 == 0) && (num15 == (register - 4)))
                                 {
-                                    list.Add((byte) (num11 | 0x40));
-                                    list.Add(num12);
+                                    list.Add((byte) (register | 0x40));
+                                    list.Add(value);
                                     list.Add(num16);
                                     buffer[num15] = num16;
                                 }
                                 else
                                 {
                                     i -= 3;
-                                    list.Add(num11);
-                                    list.Add(num12);
+                                    list.Add(register);
+                                    list.Add(value);
                                 }
                             }
-                            else if (flag || (buffer[num11] != num12))
+                            else if (firstWrite || (buffer[register] != value))
                             {
-                                flag = false;
-                                list.Add(num11);
-                                list.Add(num12);
+                                firstWrite = false;
+                                list.Add(register);
+                                list.Add(value);
                             }
                         }
                         else
                         {
-                            list.Add(num11);
-                            list.Add(num12);
+                            list.Add(register);
+                            list.Add(value);
                         }
                     }
-                    buffer[num11] = num12;
+                    buffer[register] = value;
                     continue;
                 }
                 if ((num10 >= 0xa1) && (num10 <= 0xaf))
@@ -725,37 +723,37 @@ namespace MGOPN
                     }
                     if (num10 != 0x66)
                     {
-                        num12 = 0;
-                        byte num19 = 0;
+                        byte waitLow = 0;
+                        byte waitHigh = 0;
                         if (num10 == 0x61)
                         {
-                            num12 = this.ToBYTE(ref i);
-                            num19 = this.ToBYTE(ref i);
+                            waitLow = this.ToBYTE(ref i);
+                            waitHigh = this.ToBYTE(ref i);
                         }
                         if (num10 == 0x62)
                         {
-                            num12 = 0xdf;
-                            num19 = 2;
+                            waitLow = 0xdf;
+                            waitHigh = 2;
                         }
                         else if (num10 == 0x63)
                         {
-                            num12 = 0x72;
-                            num19 = 3;
+                            waitLow = 0x72;
+                            waitHigh = 3;
                         }
                         else if ((num10 >= 0x70) && (num10 <= 0x7f))
                         {
                             // Commands 0x7n wait n+1 samples; 0x62 and 0x63 wait 735 and 882
                             // samples (0x2DF and 0x372).
-                            num12 = (byte) ((num10 & 15) + 1);
-                            num19 = 0;
+                            waitLow = (byte) ((num10 & 15) + 1);
+                            waitHigh = 0;
                         }
-                        ushort num20 = (ushort) (num12 + (num19 * 0x100));
+                        ushort wait = (ushort) (waitLow + (waitHigh * 0x100));
                         // Samples are accumulated and one frame is emitted per 42. For example,
                         // 735 samples flush the held writes and emit 17 0xFF bytes, one per frame,
                         // leaving 21 samples carried over. Writes stay buffered until at least one
                         // frame has passed.
-                        num8 += num20;
-                        if (num8 < num9)
+                        samples += wait;
+                        if (samples < samplesPerFrame)
                         {
                             continue;
                         }
@@ -764,10 +762,10 @@ namespace MGOPN
                             this.WriteFile(num15, fileNameS98);
                         }
                         list.Clear();
-                        while (num8 >= num9)
+                        while (samples >= samplesPerFrame)
                         {
                             this.WriteFile(0xff, fileNameS98);
-                            num8 -= num9;
+                            samples -= samplesPerFrame;
                         }
                         continue;
                     }

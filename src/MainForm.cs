@@ -154,7 +154,7 @@ namespace MGOPN
                 // exception, and two inputs that share a prefix collide, which the existence check
                 // below reports.
                 string str3 = Path.GetFileName(fileNameS98).Replace(".", "").Replace(" ", "").Substring(0, 4);
-                string path = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
+                string toolDir = AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar);
                 string currentPath = Directory.GetCurrentDirectory();
                 // The working directory is switched to the image folder, so the relative .mgo
                 // copies and flist.txt land there. The directory is restored after the batch has
@@ -162,8 +162,8 @@ namespace MGOPN
                 Directory.SetCurrentDirectory(diskImageDir);
                 // A batch file of d88tool commands is built next to the image and run once per
                 // input file; it calls d88tool.exe from the program's own folder.
-                string str5 = Path.ChangeExtension(diskImageFile, "bat");
-                StreamWriter writer = new StreamWriter(str5, false, Encoding.GetEncoding("shift_jis"));
+                string batFileName = Path.ChangeExtension(diskImageFile, "bat");
+                StreamWriter writer = new StreamWriter(batFileName, false, Encoding.GetEncoding("shift_jis"));
                 if (this.fileCnt != -1)
                 {
                     num = 0;
@@ -182,7 +182,7 @@ namespace MGOPN
                             }
                             File.Copy(str2, str4, true);
                             this.textBoxLog.Text += " " + Path.GetFileName(str2) + " を " + str4 + " にリネームしました.\r\n";
-                            writer.WriteLine("@\"" + path + "\\d88tool.exe\" \"" + diskImageFile + "\" \"" + str4 + "\" -bin 0x0000");
+                            writer.WriteLine("@\"" + toolDir + "\\d88tool.exe\" \"" + diskImageFile + "\" \"" + str4 + "\" -bin 0x0000");
                         }
                         num++;
                     }
@@ -203,7 +203,7 @@ namespace MGOPN
                         {
                             File.Copy(str2, str6, true);
                             this.textBoxLog.Text += " " + Path.GetFileName(str2) + " を " + str6 + " にリネームしました.\r\n";
-                            writer.WriteLine("@\"" + path + "\\d88tool.exe\" \"" + diskImageFile + "\" \"" + str6 + "\" -bin 0x0000");
+                            writer.WriteLine("@\"" + toolDir + "\\d88tool.exe\" \"" + diskImageFile + "\" \"" + str6 + "\" -bin 0x0000");
                         }
                     }
                 }
@@ -231,7 +231,7 @@ namespace MGOPN
                 stream.WriteByte(13);
                 stream.Close();
                 stream.Dispose();
-                writer.WriteLine("@\"" + path + "\\d88tool.exe\" \"" + diskImageFile + "\" flist.txt -asc");
+                writer.WriteLine("@\"" + toolDir + "\\d88tool.exe\" \"" + diskImageFile + "\" flist.txt -asc");
                 writer.Close();
                 Process process = new Process();
                 process.StartInfo.FileName = "cmd.exe";
@@ -239,14 +239,14 @@ namespace MGOPN
                 process.StartInfo.RedirectStandardOutput = true;
                 process.StartInfo.RedirectStandardInput = false;
                 process.StartInfo.CreateNoWindow = true;
-                process.StartInfo.Arguments = "/c \"" + str5 + "\"";
+                process.StartInfo.Arguments = "/c \"" + batFileName + "\"";
                 process.Start();
                 // Standard output is read fully before WaitForExit so a full pipe buffer cannot
                 // block the child process.
                 this.textBoxLog.Text = this.textBoxLog.Text + process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 process.Dispose();
-                File.Delete(str5);
+                File.Delete(batFileName);
                 Directory.SetCurrentDirectory(currentPath);
                 if (this.checkBoxDeleteDivBinary.Checked)
                 {

@@ -592,14 +592,12 @@ namespace MGOPN
             this.textBoxLog.Text += " Sync   : " + syncNumerator + "/" + syncDenominator + " sec.\r\n";
             syncTime = (syncNumerator * 1000) / syncDenominator;
             this.textBoxLog.Text += " Title  : ";
-            string initialValue = "";
+            string initialValue = "なし";
             titleByte.Clear();
-            initialValue = "なし";
             this.textBoxLog.Text += initialValue + "\r\n\r\n";
             infoByte = new List<byte>();
             infoString = Path.GetFileName(fileNameS98);
             new InputTitleInfo(initialValue).ShowDialog();
-            initialValue = infoString;
             titleByte = infoByte;
             this.textBoxLog.Text += "[表示タイトル]\r\n " + infoString + "\r\n\r\n";
             i = (int) dataOffset;
@@ -708,7 +706,9 @@ namespace MGOPN
                     this.ToDWORD(ref i);
                     // The 24-bit size is read and not skipped: the command carries no data of its
                     // own, which comes from an earlier data block.
-                    uint num18 = ((this.ToBYTE(ref i) + (this.ToBYTE(ref i) * 0x100u)) + (this.ToBYTE(ref i) * 0x10000u));
+                    this.ToBYTE(ref i);
+                    this.ToBYTE(ref i);
+                    this.ToBYTE(ref i);
                     continue;
                 }
                 if (((num10 >= 0x61) && (num10 <= 0x63)) || ((num10 >= 0x70) && (num10 <= 0x7f)) || (num10 == 0x66))
